@@ -3,6 +3,7 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Security.Cryptography.X509Certificates;
+using System.Text;
 using System.Threading;
 using EdiEmailer;
 using SmtpStandIn;
@@ -49,18 +50,20 @@ public class EsmtpEmailSenderTests : IDisposable {
 
   [Fact]
   public void SendFileMailsEachFileAsAnAttachment() {
+    var files = new[] { ("a.edi", "ISA*00*~GS*IN~"), ("b.edi", "ISA*01*~") };
     IEsmtpEmailSender sender = Connect(Password, To);
-    Assert.Equal("OK", sender.SendFile(WriteFile("a.edi", "ISA*00*~GS*IN~")));
-    Assert.Equal("OK", sender.SendFile(WriteFile("b.edi", "ISA*01*~")));
+    foreach (var (name, content) in files) {
+      Assert.Equal("OK", sender.SendFile(WriteFile(name, content)));
+    }
     string[] messages = Array.ConvertAll(Directory.GetFiles(folder, "*.eml"), File.ReadAllText);
     Assert.Equal(2, messages.Length);
-    foreach (var (name, content) in new[] { ("a.edi", "ISA*00*~GS*IN~"), ("b.edi", "ISA*01*~") }) {
+    foreach (var (name, content) in files) {
       string message = Assert.Single(messages, m => m.Contains("Subject: EDI Transmission: " + name + "\r\n"));
       Assert.Contains("From: " + From + "\r\n", message);
       Assert.Contains("To: " + To + "\r\n", message);
       Assert.Contains("\r\n\r\nAttachment: " + name + "\r\n", message);
       Assert.Contains("name=" + name + "\r\n", message);
-      Assert.Contains(Convert.ToBase64String(File.ReadAllBytes(Path.Combine(folder, name))), message);
+      Assert.Contains(Convert.ToBase64String(Encoding.ASCII.GetBytes(content)), message);
     }
   }
 
